@@ -1,0 +1,11 @@
+namespace Welririx.Resources
+{
+    public struct CassTaskCondition
+    {
+        public string CassRunType;
+
+        public string CassValidationRunOption;
+
+        public string CassContactTypes;
+    }
+}
