@@ -9,7 +9,6 @@ using Welririx.Core.Business;
 using Welririx.Core.ConfigurationNew.Derived.BatchManager;
 using Welririx.Core.Data;
 using Welririx.Core.Data.Mapping;
-using Welririx.Core.Data.Paging;
 using Welririx.Core.Data.StmtHandler;
 using Welririx.Core.Data.StmtHandler.SqlBuilder;
 using Welririx.Resources;

@@ -3,12 +3,7 @@ using System.Data;
 using Welririx.Core;
 using Welririx.Property;
 using Welririx.Core.Data;
-using Welririx.Core.Person;
 using Welririx.Core.Business;
-using Welririx.Core.Serial;
-using Welririx.Core.Address;
-
-using com.pb.cass2;
 
 namespace Welririx.Resources
 {	
