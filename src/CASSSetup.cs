@@ -374,7 +374,7 @@ namespace Welririx.Resources
 
         public Result MoveUpdates(IAccessUser currentUser)
         {
-            MoveProcessing moveProcessing = new MoveProcessing();
+            MoveProcessing moveProcessing = new MoveProcessing { _task = _task };
             Result r = moveProcessing.ProcessMoveUpdates(currentUser);
             _numberOfContacts = moveProcessing.NumberOfContacts;
             _numberOfSeasonals = moveProcessing.NumberOfSeasonals;
@@ -1384,10 +1384,8 @@ namespace Welririx.Resources
                     }
 
                     var cntctBuilder = Builder.CreateUpdateBuilderFor<IContact>();
-                    // SEASCASSVER is read here as a string but declared as int, unlike the other
-                    // exception passes, which read it with GetIntValue.
                     cntctBuilder
-                        .SetValueFor("SEASCASSVER", CASSHelper.GetStringValue(dr["SEASCASSVER"]), typeof(int))
+                        .SetValueFor("SEASCASSVER", CASSHelper.GetIntValue(dr["SEASCASSVER"]), typeof(int))
                         .SetValueFor("SEASCASSVALIDATIONSTATUS", validStatus, typeof(string))
                         .SetValueFor("SEASCASSVALIDATIONDESC", validDesc, typeof(string));
                     cntctBuilder.Where.SetValueFor("CNTCTKEY", cntctKey, typeof(int), false);

@@ -84,7 +84,7 @@ namespace Welririx.Core.Data.StmtHandler.SqlBuilder
             private NpgsqlParameter Parameter(object value, Type type) => new NpgsqlParameter
             {
                 ParameterName = "p" + (_set.Count + _where.Count),
-                DbType = type == typeof(int) ? DbType.Int32 : type == typeof(DateTime) ? DbType.DateTime : DbType.String,
+                DbType = type == typeof(int) ? DbType.Int32 : type == typeof(DateTime) ? DbType.DateTime2 : DbType.String,
                 Value = value ?? DBNull.Value
             };
 
