@@ -59,7 +59,7 @@ namespace CassProvider
 
         public Result ValidateAddressCollection(DataSet lookupData)
         {
-            AddressesValidated = lookupData.Tables[0].Rows.Cast<DataRow>().Count(r => CertifyAddress(c => r[c], (c, v) => r[c] = v));
+            AddressesValidated = lookupData.Tables[0].Rows.Cast<DataRow>().Count(r => CertifyAddress(Get(r), Set(r)));
             return Result.Success;
         }
 
@@ -112,7 +112,16 @@ namespace CassProvider
             passed ? Result.Success : new Result(code, ResultSeverity.Error, Error);
 
         private int CertifyRows(DataSet data, string prefix) =>
-            data.Tables[0].Rows.Cast<DataRow>().Count(r => CertifyContact(c => r[c], (c, v) => r[c] = v, prefix));
+            data.Tables[0].Rows.Cast<DataRow>().Count(r => CertifyContact(Get(r), Set(r), prefix));
+
+        // A column that the row does not have reads as empty and is not written.
+        private static Func<string, object> Get(DataRow row) => c => row.Table.Columns.Contains(c) ? row[c] : DBNull.Value;
+
+        private static Action<string, object> Set(DataRow row) => (c, v) =>
+        {
+            if (row.Table.Columns.Contains(c))
+                row[c] = v;
+        };
 
         private bool CertifyContact(Func<string, object> get, Action<string, object> set, string prefix)
         {
