@@ -34,6 +34,12 @@ namespace Welririx.Resources.Tests
 
         protected static DataRow Row(string sql, params object[] values)
         {
+            DataTable table = Table(sql, values);
+            return table.Rows.Count > 0 ? table.Rows[0] : null;
+        }
+
+        protected static DataTable Table(string sql, params object[] values)
+        {
             using NpgsqlConnection connection = new NpgsqlConnection(UserSecurityService.ConnectionString);
             connection.Open();
             using NpgsqlCommand cmd = new NpgsqlCommand(sql, connection);
@@ -41,7 +47,7 @@ namespace Welririx.Resources.Tests
                 cmd.Parameters.Add(new NpgsqlParameter { Value = value });
             DataTable table = new DataTable();
             new NpgsqlDataAdapter(cmd).Fill(table);
-            return table.Rows.Count > 0 ? table.Rows[0] : null;
+            return table;
         }
 
         protected static void Contact(int key, string addr1, string city, string state, string zip, string type = "OWNER")
