@@ -22,13 +22,24 @@ namespace Welririx.Resources.Tests
                  "DELETE FROM billing.sendcopiesto; DELETE FROM property.address; DELETE FROM property.addrstnm; DELETE FROM property.streetsuffix");
         }
 
-        protected static void Exec(string sql, params object[] values)
+        private static NpgsqlConnection _connection;
+
+        private static NpgsqlCommand Command(string sql, object[] values)
         {
-            using NpgsqlConnection connection = new NpgsqlConnection(UserSecurityService.ConnectionString);
-            connection.Open();
-            using NpgsqlCommand cmd = new NpgsqlCommand(sql, connection);
+            if (_connection == null)
+            {
+                _connection = new NpgsqlConnection(UserSecurityService.ConnectionString);
+                _connection.Open();
+            }
+            NpgsqlCommand cmd = new NpgsqlCommand(sql, _connection);
             foreach (object value in values)
                 cmd.Parameters.Add(new NpgsqlParameter { Value = value });
+            return cmd;
+        }
+
+        protected static void Exec(string sql, params object[] values)
+        {
+            using NpgsqlCommand cmd = Command(sql, values);
             cmd.ExecuteNonQuery();
         }
 
@@ -40,11 +51,7 @@ namespace Welririx.Resources.Tests
 
         protected static DataTable Table(string sql, params object[] values)
         {
-            using NpgsqlConnection connection = new NpgsqlConnection(UserSecurityService.ConnectionString);
-            connection.Open();
-            using NpgsqlCommand cmd = new NpgsqlCommand(sql, connection);
-            foreach (object value in values)
-                cmd.Parameters.Add(new NpgsqlParameter { Value = value });
+            using NpgsqlCommand cmd = Command(sql, values);
             DataTable table = new DataTable();
             new NpgsqlDataAdapter(cmd).Fill(table);
             return table;

@@ -69,7 +69,7 @@ namespace Welririx.Resources.Tests
         {
             Exec("INSERT INTO property.streetsuffix VALUES ('st', 'Street'); INSERT INTO property.addrstnm VALUES (2, 'main', 'st');" +
                  "INSERT INTO property.address (addrkey, stno, stname, suffix, city, state, zip) VALUES (30, '12b', 'main', 'st', 'dublin', 'oh', '43017'), (31, '5', 'oak', NULL, 'dublin', 'OH', 'abc');" +
-                 "SET session_replication_role = replica; INSERT INTO property.address (addrkey, stno, stname, suffix, city, state, zip) VALUES (32, '77', 'river', 'pkwy', 'dublin', 'OH', '43017')");
+                 "SET session_replication_role = replica; INSERT INTO property.address (addrkey, stno, stname, suffix, city, state, zip) VALUES (32, '77', 'river', 'pkwy', 'dublin', 'OH', '43017'); RESET session_replication_role");
 
             Result r = new CASSSetup().Run(BatchTask("3", "Invalidated"));
 

@@ -22,16 +22,13 @@ namespace Welririx.Core
 
         public Result(object source, long code, ResultSeverity severity, string message, Exception exception = null)
         {
-            Code = code;
             Severity = severity;
             Exception = exception;
             _messages.Add(exception == null || message.Contains(exception.Message) ? message : message + " " + exception.Message);
         }
 
-        public long Code { get; }
         public ResultSeverity Severity { get; private set; }
         public Exception Exception { get; private set; }
-        public IReadOnlyList<string> Messages => _messages;
         public bool IsNoDataFound { get; init; }
         public bool IsSuccess => Severity < ResultSeverity.Error;
         public bool HasFailed => !IsSuccess;
@@ -46,7 +43,7 @@ namespace Welririx.Core
         {
             if (b == null || ReferenceEquals(b, Success)) return a;
             if (a == null || ReferenceEquals(a, Success)) return b;
-            Result sum = new Result(a.Code, (ResultSeverity)Math.Max((int)a.Severity, (int)b.Severity), string.Empty)
+            Result sum = new Result(0, (ResultSeverity)Math.Max((int)a.Severity, (int)b.Severity), string.Empty)
             {
                 IsNoDataFound = a.IsNoDataFound || b.IsNoDataFound,
                 Exception = a.Exception ?? b.Exception
