@@ -1220,6 +1220,7 @@ namespace Welririx.Resources
                     int cntctKey = CASSHelper.GetIntValue(dr["CNTCTKEY"]);
                     string seasonalDpc = CASSHelper.GetStringValue(dr["SEASDPC"]);
                     int seasonalCassVer = CASSHelper.GetIntValue(dr["SEASCASSVER"]);
+                    string validStatus = CASSHelper.GetStringValue(dr["SEASCASSVALIDATIONSTATUS"]);
                     string validDesc = CASSHelper.GetStringValue(dr["SEASCASSVALIDATIONDESC"]);
                     if (validDesc.Length > 50)
                     {
@@ -1245,10 +1246,7 @@ namespace Welririx.Resources
                             .SetValueFor("SEASCASSVER", seasonalCassVer, typeof(int));
                     });
 
-                    // Unlike the other update methods, this test uses the seasonal validation
-                    // description rather than the status. A row with a status but an empty
-                    // description is therefore still treated as certified.
-                    if (seasonalCassVer != NullDefault.IntDefault && seasonalCassVer > 0 && validDesc == NullDefault.StringDefault)
+                    if (seasonalCassVer != NullDefault.IntDefault && seasonalCassVer > 0 && validStatus == NullDefault.StringDefault)
                     {
                         //UPDATE CONTACT TABLE FIRST
                         var cntctBuilder = Builder.CreateUpdateBuilderFor<IContact>();

@@ -56,10 +56,10 @@ namespace Welririx.Resources
                     seasonalWhereClauseCassValidation = ")";
                     break;
                 default:
-                    whereClauseCassValidation = " AND CASSVER IS NULL" +
-                       " OR (CASSVALIDATIONDT < MODDTTM ))";
-                    seasonalWhereClauseCassValidation = " AND SEASCASSVER IS NULL" +
-                       " OR (SEASCASSVALIDATIONDT < MODDTTM ))";
+                    whereClauseCassValidation = " AND (CASSVER IS NULL" +
+                       " OR (CASSVALIDATIONDT < MODDTTM )))";
+                    seasonalWhereClauseCassValidation = " AND (SEASCASSVER IS NULL" +
+                       " OR (SEASCASSVALIDATIONDT < MODDTTM )))";
                     break;
             }
             #endregion
@@ -186,8 +186,8 @@ namespace Welririx.Resources
                     whereClauseCassValidation = ")";
                     break;
                 default:
-                    whereClauseCassValidation = " AND CASSISVALID IS NULL" +
-                       " OR (CASSVALIDATIONDT < MODDTTM ))";
+                    whereClauseCassValidation = " AND (CASSISVALID IS NULL" +
+                       " OR (CASSVALIDATIONDT < MODDTTM )))";
                     break;
             }
             #endregion

@@ -25,7 +25,7 @@ namespace Welririx.Resources
             if (provider.PlatformVendor == PlatformVendor.Sql)
 	        {
 				sqlContacts = "Select CNTCTKEY, ADDR1, ADDR2, CITY, STATE, ZIP, CARRT, DPC, LOT, CASSBARCODE, CASSVALIDATIONDT, CASSVER, CASSVALIDATIONSTATUS, CASSVALIDATIONDESC From Resources.Contact WHERE (EXPDATE IS NULL OR EXPDATE > GETDATE())";
-				sqlSeasonalContacts = "Select CNTCTKEY, SEASADDR1, SEASADDR2, SEASCITY, SEASSTATE, SEASZIP, SEASCARRT, SEASDPC, SEASLOT, SEASCASSBARCODE, SEASCASSVALIDATIONDT, SEASCASSVER, SEASCASSVALIDATIONSTATUS, SEASCASSVALIDATIONDESC From Resources.Contact WHERE (EXPDATE IS NULL OR EXPDATE > GETDATE()) AND (SEASZIP <> '' OR SEASZIP IS NOT NULL)";
+				sqlSeasonalContacts = "Select CNTCTKEY, SEASADDR1, SEASADDR2, SEASCITY, SEASSTATE, SEASZIP, SEASCARRT, SEASDPC, SEASLOT, SEASCASSBARCODE, SEASCASSVALIDATIONDT, SEASCASSVER, SEASCASSVALIDATIONSTATUS, SEASCASSVALIDATIONDESC From Resources.Contact WHERE (EXPDATE IS NULL OR EXPDATE > GETDATE()) AND (SEASZIP <> '' AND SEASZIP IS NOT NULL)";
 	        }
 	        else if (provider.PlatformVendor == PlatformVendor.Oracle)
             {
@@ -42,7 +42,7 @@ namespace Welririx.Resources
             try
             {
                 CASSHelper cassHelper = new CASSHelper(this);
-                objResult = cassHelper.ProcessMoves(resultContact, seasonalContact);
+                objResult += cassHelper.ProcessMoves(resultContact, seasonalContact);
 
                 _numberOfContacts = resultContact.Tables[0].Rows.Count;
                 _numberOfSeasonals = seasonalContact.Tables[0].Rows.Count;

@@ -18,10 +18,11 @@ namespace Welririx.Resources.Tests
         public void RunOptionChoosesTheContactsToCertify(string option, string expected)
         {
             Contact(40, "1 a st", "akron", "OH", "44301");
-            for (int key = 41; key <= 43; key++)
+            for (int key = 41; key <= 44; key++)
                 Contact(key, "1 a st", "akron", "OH", "44301");
-            // 41 was certified and changed since; 42 is certified; 43 failed.
-            Exec("UPDATE resources.contact SET cassver = 1, cassvalidationdt = '2020-01-01', moddttm = '2021-01-01' WHERE cntctkey = 41;" +
+            // 41 was certified and changed since; 42 is certified; 43 failed; 44 is 41 expired.
+            Exec("UPDATE resources.contact SET cassver = 1, cassvalidationdt = '2020-01-01', moddttm = '2021-01-01' WHERE cntctkey IN (41, 44);" +
+                 "UPDATE resources.contact SET expdate = '2022-01-01' WHERE cntctkey = 44;" +
                  "UPDATE resources.contact SET cassver = CASE cntctkey WHEN 42 THEN 1 ELSE 0 END, cassvalidationdt = '2021-01-01', moddttm = '2020-01-01' WHERE cntctkey IN (42, 43)");
 
             Assert.True(new CASSSetup().Run(BatchTask("1", option)).IsSuccess);
@@ -43,6 +44,23 @@ namespace Welririx.Resources.Tests
         private class Updates : CASSSetup
         {
             public Result Contacts(DataSet data) => UpdateContacts(data);
+            public Result Seasonals(DataSet data) => UpdateSeasonalContacts(data);
+        }
+
+        [Fact]
+        public void SeasonalRowWithAStatusIsAnExceptionEvenWithoutADescription()
+        {
+            Contact(62, "1 a st", "akron", "OH", "44301");
+            Exec("UPDATE resources.contact SET seasaddr1 = '2 b st' WHERE cntctkey = 62");
+            DataSet data = new DataSet();
+            data.Tables.Add(Table("SELECT cntctkey, seasaddr1, seasaddr2, seascity, seasstate, seaszip, seascarrt, seasdpc, seaslot, seascassbarcode, " +
+                                  "seascassvalidationdt, seascassver, seascassvalidationstatus, seascassvalidationdesc FROM resources.contact"));
+            data.Tables[0].Rows[0].ItemArray = new object[] { 62, "9 Z ST", null, "AKRON", "OH", "44301", null, null, null, null, null, 1, "E9", null };
+
+            Assert.True(new Updates().Seasonals(data).IsSuccess);
+
+            DataRow row = Row("SELECT seasaddr1, seascassvalidationstatus FROM resources.contact WHERE cntctkey = 62");
+            Assert.Equal(("2 b st", "E9"), (row[0], row[1]));
         }
 
         [Fact]

@@ -55,6 +55,8 @@ namespace Welririx.Resources.Tests
         {
             Contact(20, "100 old mill rd", "worthington", "OH", "43004");
             Exec("UPDATE resources.contact SET seasaddr1 = '7 lake st', seascity = 'erie', seasstate = 'Pennsylvania', seaszip = '16501' WHERE cntctkey = 20");
+            Contact(21, "1 a st", "akron", "OH", "44301");
+            Exec("UPDATE resources.contact SET seasaddr1 = '', seaszip = '' WHERE cntctkey = 21");
 
             Result r = new CASSSetup().Run(BatchTask("2"));
 
@@ -62,6 +64,7 @@ namespace Welririx.Resources.Tests
             DataRow moved = Row("SELECT * FROM resources.contact WHERE cntctkey = 20");
             Assert.Equal(("200 NEW MILL RD", "COLUMBUS", "43215", "00", 1), (moved["addr1"], moved["city"], moved["zip"], moved["dpc"], moved["cassver"]));
             Assert.Equal(("7 lake st", 0, "E103"), (moved["seasaddr1"], moved["seascassver"], moved["seascassvalidationstatus"]));
+            Assert.Equal(System.DBNull.Value, Row("SELECT seascassvalidationstatus FROM resources.contact WHERE cntctkey = 21")[0]);
         }
 
         [Fact]
@@ -69,6 +72,7 @@ namespace Welririx.Resources.Tests
         {
             Exec("INSERT INTO property.streetsuffix VALUES ('st', 'Street'); INSERT INTO property.addrstnm VALUES (2, 'main', 'st');" +
                  "INSERT INTO property.address (addrkey, stno, stname, suffix, city, state, zip) VALUES (30, '12b', 'main', 'st', 'dublin', 'oh', '43017'), (31, '5', 'oak', NULL, 'dublin', 'OH', 'abc');" +
+                 "INSERT INTO property.address (addrkey, stno, stname, suffix, city, state, zip, cassisvalid, cassvalidationdt, moddttm, expdate) VALUES (33, '3', 'elm', 'st', 'dublin', 'OH', '43017', 'Y', '2020-01-01', '2021-01-01', '2022-01-01');" +
                  "SET session_replication_role = replica; INSERT INTO property.address (addrkey, stno, stname, suffix, city, state, zip) VALUES (32, '77', 'river', 'pkwy', 'dublin', 'OH', '43017'); RESET session_replication_role");
 
             Result r = new CASSSetup().Run(BatchTask("3", "Invalidated"));
@@ -78,6 +82,7 @@ namespace Welririx.Resources.Tests
             Assert.Equal(("12B", "MAIN", "ST", " ", "DUBLIN", "Y", "12B", 12), (passed["stno"], passed["stname"], passed["suffix"], passed["predir"], passed["city"], passed["cassisvalid"], passed["fullstno"], passed["stnosortas"]));
             DataRow failed = Row("SELECT * FROM property.address WHERE addrkey = 31");
             Assert.Equal(("oak", "N", "E104"), (failed["stname"], failed["cassisvalid"], failed["cassvalidationstatus"]));
+            Assert.Equal("elm", Row("SELECT stname FROM property.address WHERE addrkey = 33")[0]);
             Assert.Equal("PKWY=PKWY,ST=Street", Row("SELECT string_agg(code || '=' || description, ',' ORDER BY code) FROM property.streetsuffix")[0]);
             Assert.Equal("ST", Row("SELECT suffix FROM property.addrstnm")[0]);
             Assert.Equal(0L, Row("SELECT count(*) FROM pg_trigger WHERE tgrelid::regclass::text LIKE 'property.%' AND tgenabled <> 'O'")[0]);
