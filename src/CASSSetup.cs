@@ -421,8 +421,8 @@ namespace Welririx.Resources
         }
 
         /// <summary>
-        /// _cassTaskCondition is assigned only during Run. On a freshly constructed instance it is
-        /// null, so this line depends on the condition having been set earlier.
+        /// _cassTaskCondition is a struct that Run fills from the task. On a freshly constructed
+        /// instance its fields are null until the run option below is set.
         /// </summary>
         public Result ScheduleCertifyContacts(IAccessUser currentUser)
         {
@@ -560,10 +560,10 @@ namespace Welririx.Resources
                 ITimeSchedule timeSchedule = ServerApplication.NewComponent<ITimeSchedule>(currentUser);
                 ISchedule taskSchedule = ServerApplication.NewComponent<ISchedule>(currentUser);
 
-                ITask cntTask = GetCurrentActiveTask(_cassSetup, type, server.Name, currentUser);
+                ITask activeTask = GetCurrentActiveTask(_cassSetup, type, server.Name, currentUser);
                 // Task keys of 1 or less are treated as having no task. AddTaskRowToDataTable
                 // applies the same threshold.
-                if (cntTask == null || cntTask.TaskKey <= 1)
+                if (activeTask == null || activeTask.TaskKey <= 1)
                 {
                     r = CreateTask(name, type, task);
                     if (r == Result.Success)
@@ -577,10 +577,10 @@ namespace Welririx.Resources
                 }
                 else
                 {
-                    if (cntTask.GetCondition<CassTaskCondition>().CassValidationRunOption.IsNullOrWhitespace())
+                    if (activeTask.GetCondition<CassTaskCondition>().CassValidationRunOption.IsNullOrWhitespace())
                     {
-                        cntTask.SetCondition(_cassTaskCondition);
-                        r += cntTask.Update();
+                        activeTask.SetCondition(_cassTaskCondition);
+                        r += activeTask.Update();
                     }
 
                     if (r.IsSuccess)
@@ -588,16 +588,16 @@ namespace Welririx.Resources
                         // Only the first enabled schedule is queued. The loop breaks after
                         // queueing it whether or not the enqueue succeeded, because r is not
                         // changed by the enqueue call.
-                        foreach (ISchedule cntTaskSchedule in cntTask.Schedule)
+                        foreach (ISchedule activeTaskSchedule in activeTask.Schedule)
                         {
-                            if (cntTaskSchedule.ScheduleStatus == BatchScheduleStatus.Enabled)
+                            if (activeTaskSchedule.ScheduleStatus == BatchScheduleStatus.Enabled)
                             {
-                                BatchManagerProxy.EnqueueWelririxBatchTask(cntTaskSchedule);
+                                BatchManagerProxy.EnqueueWelririxBatchTask(activeTaskSchedule);
                                 if (r != Result.Success)
                                 {
                                     break;
                                 }
-                                _cassMessage = "Success updating task schedule for " + cntTask.TaskName + ". Batch Manager is now running the task in the background.";
+                                _cassMessage = "Success updating task schedule for " + activeTask.TaskName + ". Batch Manager is now running the task in the background.";
                                 break;
                             }
                             continue;
@@ -742,10 +742,10 @@ namespace Welririx.Resources
             if (r2.IsSuccess && !r2.IsNoDataFound && sc.Count > 0)
             {
                 ISchedule schedule = (ISchedule)sc[0];
-                int sceduleKey = schedule.ScheduleKey;
+                int scheduleKey = schedule.ScheduleKey;
                 ITaskLogCollection tlc = ServerApplication.NewComponent<ITaskLogCollection>(task.UserInfo);
                 DBOperativeCollection logWhere = new DBOperativeCollection();
-                logWhere.Add(new IDOperativeByCommonID("Core.BatchProcessing", "TaskLog.Schedule.ScheduleKey", ComparisonOperator.EQUAL_TO, sceduleKey));
+                logWhere.Add(new IDOperativeByCommonID("Core.BatchProcessing", "TaskLog.Schedule.ScheduleKey", ComparisonOperator.EQUAL_TO, scheduleKey));
                 tlc.Load(logWhere);
                 if (tlc.Count > 0)
                 {

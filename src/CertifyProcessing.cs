@@ -65,13 +65,13 @@ namespace Welririx.Resources
             #endregion
 
 	        #region Address lines Not Blank
-	        string whereClauseCitynotexist = provider.Dialect.RenderNullExpression("CITY", "' '", ComparisonOperator.NotEqual, "' '");
-			string whereClauseStateNotExist = provider.Dialect.RenderNullExpression("STATE", "' '", ComparisonOperator.NotEqual, "' '");
-			string whereClauseZipnotexist = provider.Dialect.RenderNullExpression("ZIP", "' '", ComparisonOperator.NotEqual, "' '");
+	        string whereClauseCityNotBlank = provider.Dialect.RenderNullExpression("CITY", "' '", ComparisonOperator.NotEqual, "' '");
+			string whereClauseStateNotBlank = provider.Dialect.RenderNullExpression("STATE", "' '", ComparisonOperator.NotEqual, "' '");
+			string whereClauseZipNotBlank = provider.Dialect.RenderNullExpression("ZIP", "' '", ComparisonOperator.NotEqual, "' '");
 
-			string SeasWhereClauseCitynotexist = provider.Dialect.RenderNullExpression("SEASCITY", "' '", ComparisonOperator.NotEqual, "' '");
-			string SeasWhereClauseStateNotExist = provider.Dialect.RenderNullExpression("SEASSTATE", "' '", ComparisonOperator.NotEqual, "' '");
-			string SeasWhereClauseZipnotexist = provider.Dialect.RenderNullExpression("SEASZIP", "' '", ComparisonOperator.NotEqual, "' '");
+			string seasonalWhereClauseCityNotBlank = provider.Dialect.RenderNullExpression("SEASCITY", "' '", ComparisonOperator.NotEqual, "' '");
+			string seasonalWhereClauseStateNotBlank = provider.Dialect.RenderNullExpression("SEASSTATE", "' '", ComparisonOperator.NotEqual, "' '");
+			string seasonalWhereClauseZipNotBlank = provider.Dialect.RenderNullExpression("SEASZIP", "' '", ComparisonOperator.NotEqual, "' '");
 	        #endregion
 
             #region Contact/Seasonal Clause
@@ -79,11 +79,11 @@ namespace Welririx.Resources
 
             if (contactTypeArray != null)
             {
-                List<string> contractTypeList = new List<string>(
+                List<string> contactTypeList = new List<string>(
                     contactTypeArray.Select(p => { return "'" + (p ?? string.Empty).Replace("'", "''") + "'"; }));
 
                 whereClauseContactType = string.Format(" AND {0}",
-					provider.Dialect.RenderUpperExpression("CONTACTTYPE", ArrayComparisonOperator.In, contractTypeList));
+					provider.Dialect.RenderUpperExpression("CONTACTTYPE", ArrayComparisonOperator.In, contactTypeList));
 					
             }
 
@@ -92,7 +92,7 @@ namespace Welririx.Resources
 			CASSVALIDATIONDT, CASSVER, CASSVALIDATIONSTATUS, CASSVALIDATIONDESC 
 			FROM RESOURCES.CONTACT 
 			WHERE ({2} OR {3} OR {4}) AND (({0}) {1} {5}"
-                , whereClauseExpirationDt ,whereClauseCassValidation, whereClauseCitynotexist, whereClauseStateNotExist, whereClauseZipnotexist, whereClauseContactType);
+                , whereClauseExpirationDt ,whereClauseCassValidation, whereClauseCityNotBlank, whereClauseStateNotBlank, whereClauseZipNotBlank, whereClauseContactType);
 
 			string sqlSelectSeasonalContacts = string.Format(@"
 			SELECT CNTCTKEY, SEASADDR1, SEASADDR2, SEASCITY, SEASSTATE, SEASZIP, SEASCARRT, 
@@ -100,7 +100,7 @@ namespace Welririx.Resources
 			SEASCASSVALIDATIONSTATUS, SEASCASSVALIDATIONDESC 
 			FROM RESOURCES.CONTACT 
 			WHERE ({2} OR {3} OR {4}) AND (({0}) {1} {5}",
-			whereClauseExpirationDt, seasonalWhereClauseCassValidation, SeasWhereClauseCitynotexist, SeasWhereClauseStateNotExist, SeasWhereClauseZipnotexist, whereClauseContactType);
+			whereClauseExpirationDt, seasonalWhereClauseCassValidation, seasonalWhereClauseCityNotBlank, seasonalWhereClauseStateNotBlank, seasonalWhereClauseZipNotBlank, whereClauseContactType);
             #endregion
             DataSet dsContact = new DataSet();
             DataSet dsSeasonal = new DataSet();

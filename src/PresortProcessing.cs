@@ -12,7 +12,7 @@ namespace Welririx.Resources
    public class PresortProcessing : CASSSetup
     {
         /// <summary>
-        /// Starting point to the mail presort prosessing.
+        /// Starting point to the mail presort processing.
         /// </summary>
         /// <returns></returns>
         public Result ProcessMailPresort(ref DataSet presortData)
