@@ -112,7 +112,7 @@ namespace Welririx.Resources
                     _error = _helper.Error;
                 }
                 else
-                    objResult = new Result(0x02, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateAddress().");
+                    objResult = new Result(CASSSetup.CassResultCodes.FAILEDRunTimeValidation, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateAddress().");
             }
             ServerApplication.LogEntry("CASSHelper:ValidateAddress()", ResultSeverity.Debug, 0, string.Format("Finished Validate Address Process"));
 
@@ -136,7 +136,7 @@ namespace Welririx.Resources
                     _error = _helper.Error;
                 }
                 else
-                    objResult = new Result(0x02, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateContact().");
+                    objResult = new Result(CASSSetup.CassResultCodes.FAILEDRunTimeValidation, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateContact().");
             }
             ServerApplication.LogEntry("CASSHelper:ValidateContact()", ResultSeverity.Debug, 0, string.Format("Finished Validate Contact Address Process"));
 
@@ -162,7 +162,7 @@ namespace Welririx.Resources
                     _seasonalsValidated = _helper.SeasonalsValidated;
                 }
                 else
-                    objResult = new Result(0x03, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateContactCollection().");
+                    objResult = new Result(CASSSetup.CassResultCodes.FAILEDBatchValidation, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateContactCollection().");
             }
 
             int noOfAddresses = type == "Contact" ? _contactsValidated : _seasonalsValidated;
@@ -190,7 +190,7 @@ namespace Welririx.Resources
 			        _seasonalsValidated = _helper.SeasonalsValidated;
 		        }
 		        else
-			        objResult = new Result(0x03, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateContactCollection().");
+			        objResult = new Result(CASSSetup.CassResultCodes.FAILEDBatchValidation, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateContactCollection().");
 	        }
 			   
 			int noOfAddresses = type == "Contact" ? _contactsValidated : _seasonalsValidated;
@@ -214,7 +214,7 @@ namespace Welririx.Resources
                     _addressesValidated = _helper.AddressesValidated;
                 }
                 else
-                    objResult = new Result(0x03, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateAddressCollection().");
+                    objResult = new Result(CASSSetup.CassResultCodes.FAILEDBatchValidation, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateAddressCollection().");
             }
 
             ServerApplication.LogEntry("CASSHelper:ValidateAddressCollection()", ResultSeverity.Debug, 0, string.Format("Finished Validation of Service Addresses Process, with {0} Addresses Validated", _addressesValidated));
@@ -237,7 +237,7 @@ namespace Welririx.Resources
                     _contactsValidated = _helper.ContactsValidated;
                 }
                 else
-                    objResult = new Result(0x03, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateBillCollection().");
+                    objResult = new Result(CASSSetup.CassResultCodes.FAILEDBatchValidation, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateBillCollection().");
             }
 
             ServerApplication.LogEntry("CASSHelper:ValidateBillCollection()", ResultSeverity.Debug, 0, string.Format("Finished Validation of Bill Addresses Process, with {0} Addresses Validated", _contactsValidated));
@@ -263,7 +263,7 @@ namespace Welririx.Resources
 			        _error = _helper.Error;
 		        }
 		        else
-			        objResult = new Result(0x02, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateComponent().");
+			        objResult = new Result(CASSSetup.CassResultCodes.FAILEDRunTimeValidation, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateComponent().");
 	        }
 
             ServerApplication.LogEntry("CASSHelper:ValidateComponent()", ResultSeverity.Debug, 0, string.Format("Finished Addresses Move Process"));
@@ -286,7 +286,7 @@ namespace Welririx.Resources
                     _seasonalsValidated = _helper.SeasonalsValidated;
                 }
                 else
-                    objResult = new Result(0x05, ResultSeverity.Error, "UNHANDLED exception occurred in ProcessMoves().");
+                    objResult = new Result(CASSSetup.CassResultCodes.FAILEDBatchMoveUpdate, ResultSeverity.Error, "UNHANDLED exception occurred in ProcessMoves().");
             }
 
             ServerApplication.LogEntry("CASSHelper:ProcessMoves()", ResultSeverity.Debug, 0, string.Format("Finished Addresses Move Process"));
@@ -310,7 +310,7 @@ namespace Welririx.Resources
                     _contactsValidated = _helper.ContactsValidated;
                 }
                 else
-                    objResult = new Result(0x04, ResultSeverity.Error, "UNHANDLED exception occurred in MailPresort().");
+                    objResult = new Result(CASSSetup.CassResultCodes.FAILEDPresort, ResultSeverity.Error, "UNHANDLED exception occurred in MailPresort().");
             }
 
             ServerApplication.LogEntry("CASSHelper:MailPresort()", ResultSeverity.Debug, 0, string.Format("Finished Mail Addresses Presort Process"));

@@ -59,7 +59,7 @@ namespace Welririx.Resources
             }
             catch (Exception e)
             {
-                objResult += new Result(0x05, ResultSeverity.Error,
+                objResult += new Result(CassResultCodes.FAILEDBatchMoveUpdate, ResultSeverity.Error,
                        "UNHANDLED exception occurred in ProcessMoveUpdates(). " +
                         e.Message, e);
             }
