@@ -102,7 +102,7 @@ namespace Welririx.Resources
         {
             Result objResult = Result.Success;
 
-            ServerApplication.LogEntry("CASSHelper:ValidateAddress()", ResultSeverity.Debug, 0, string.Format("Started Validate Address Process"));
+            ServerApplication.LogEntry("CASSHelper:ValidateAddress()", ResultSeverity.Debug, 0, "Started Validate Address Process");
 
             if (_cassSetup.Enabled)
             {
@@ -114,7 +114,7 @@ namespace Welririx.Resources
                 else
                     objResult = new Result(CASSSetup.CassResultCodes.FAILEDRunTimeValidation, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateAddress().");
             }
-            ServerApplication.LogEntry("CASSHelper:ValidateAddress()", ResultSeverity.Debug, 0, string.Format("Finished Validate Address Process"));
+            ServerApplication.LogEntry("CASSHelper:ValidateAddress()", ResultSeverity.Debug, 0, "Finished Validate Address Process");
 
             return objResult;
 
@@ -126,7 +126,7 @@ namespace Welririx.Resources
         {
             Result objResult = Result.Success;
 
-            ServerApplication.LogEntry("CASSHelper:ValidateContact()", ResultSeverity.Debug, 0, string.Format("Started Validate Contact Address Process"));
+            ServerApplication.LogEntry("CASSHelper:ValidateContact()", ResultSeverity.Debug, 0, "Started Validate Contact Address Process");
 
             if (_cassSetup.Enabled)
             {
@@ -138,7 +138,7 @@ namespace Welririx.Resources
                 else
                     objResult = new Result(CASSSetup.CassResultCodes.FAILEDRunTimeValidation, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateContact().");
             }
-            ServerApplication.LogEntry("CASSHelper:ValidateContact()", ResultSeverity.Debug, 0, string.Format("Finished Validate Contact Address Process"));
+            ServerApplication.LogEntry("CASSHelper:ValidateContact()", ResultSeverity.Debug, 0, "Finished Validate Contact Address Process");
 
             return objResult;
 
@@ -203,7 +203,7 @@ namespace Welririx.Resources
         public Result ValidateAddressCollection(DataSet lookupData)
         {
             Result objResult = Result.Success;
-            ServerApplication.LogEntry("CASSHelper:ValidateAddressCollection()", ResultSeverity.Debug, 0, string.Format("Started Validation of Service Addresses Process"));
+            ServerApplication.LogEntry("CASSHelper:ValidateAddressCollection()", ResultSeverity.Debug, 0, "Started Validation of Service Addresses Process");
 
             if (_cassSetup.Enabled)
             {
@@ -226,7 +226,7 @@ namespace Welririx.Resources
         public Result ValidateBillCollection(DataSet uncertifiedBillData)
         {
             Result objResult = Result.Success;
-            ServerApplication.LogEntry("CASSHelper:ValidateBillCollection()", ResultSeverity.Debug, 0, string.Format("Started Validate of Bill Addresses Process"));
+            ServerApplication.LogEntry("CASSHelper:ValidateBillCollection()", ResultSeverity.Debug, 0, "Started Validate of Bill Addresses Process");
 
             if (_cassSetup.Enabled)
             {
@@ -253,7 +253,7 @@ namespace Welririx.Resources
 	        
             Result objResult = Result.Success;
 
-            ServerApplication.LogEntry("CASSHelper:ValidateComponent()", ResultSeverity.Debug, 0, string.Format("Started Validate Component Address Process"));
+            ServerApplication.LogEntry("CASSHelper:ValidateComponent()", ResultSeverity.Debug, 0, "Started Validate Component Address Process");
 
             if (_cassSetup.Enabled)
 	        {
@@ -266,7 +266,7 @@ namespace Welririx.Resources
 			        objResult = new Result(CASSSetup.CassResultCodes.FAILEDRunTimeValidation, ResultSeverity.Error, "UNHANDLED exception occurred in ValidateComponent().");
 	        }
 
-            ServerApplication.LogEntry("CASSHelper:ValidateComponent()", ResultSeverity.Debug, 0, string.Format("Finished Addresses Move Process"));
+            ServerApplication.LogEntry("CASSHelper:ValidateComponent()", ResultSeverity.Debug, 0, "Finished Addresses Move Process");
 
             return objResult;
         }
@@ -274,7 +274,7 @@ namespace Welririx.Resources
         public Result ProcessMoves(DataSet moveData, DataSet moveSeasonal)
         {
             Result objResult = Result.Success;
-            ServerApplication.LogEntry("CASSHelper:ProcessMoves()", ResultSeverity.Debug, 0, string.Format("Started Addresses Move Process"));
+            ServerApplication.LogEntry("CASSHelper:ProcessMoves()", ResultSeverity.Debug, 0, "Started Addresses Move Process");
 
             if (_cassSetup.Enabled)
             {
@@ -289,7 +289,7 @@ namespace Welririx.Resources
                     objResult = new Result(CASSSetup.CassResultCodes.FAILEDBatchMoveUpdate, ResultSeverity.Error, "UNHANDLED exception occurred in ProcessMoves().");
             }
 
-            ServerApplication.LogEntry("CASSHelper:ProcessMoves()", ResultSeverity.Debug, 0, string.Format("Finished Addresses Move Process"));
+            ServerApplication.LogEntry("CASSHelper:ProcessMoves()", ResultSeverity.Debug, 0, "Finished Addresses Move Process");
 
 	        return objResult;
         }
@@ -299,7 +299,7 @@ namespace Welririx.Resources
         public Result MailPresort(ref DataSet presortData)
         {
             Result objResult = Result.Success;
-            ServerApplication.LogEntry("CASSHelper:MailPresort()", ResultSeverity.Debug, 0, string.Format("Started Mail Addresses Presort Process"));
+            ServerApplication.LogEntry("CASSHelper:MailPresort()", ResultSeverity.Debug, 0, "Started Mail Addresses Presort Process");
 
             if (_cassSetup.Enabled)
             {
@@ -313,7 +313,7 @@ namespace Welririx.Resources
                     objResult = new Result(CASSSetup.CassResultCodes.FAILEDPresort, ResultSeverity.Error, "UNHANDLED exception occurred in MailPresort().");
             }
 
-            ServerApplication.LogEntry("CASSHelper:MailPresort()", ResultSeverity.Debug, 0, string.Format("Finished Mail Addresses Presort Process"));
+            ServerApplication.LogEntry("CASSHelper:MailPresort()", ResultSeverity.Debug, 0, "Finished Mail Addresses Presort Process");
             return objResult;
         }
 
@@ -345,7 +345,7 @@ namespace Welririx.Resources
         public static int GetIntValue(object value)
         {
             if (value != System.DBNull.Value)
-                return (Welririx.Core.Converter.CastToInt(value));
+                return Converter.CastToInt(value);
             return NullDefault.IntDefault;
         }
 

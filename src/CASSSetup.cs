@@ -226,8 +226,7 @@ namespace Welririx.Resources
 
         public Result Halt(IWelririxBatchTask task)
         {
-            Result r = Result.Success;
-            return r;
+            return Result.Success;
         }
 
         /// <summary>
@@ -426,37 +425,31 @@ namespace Welririx.Resources
         /// </summary>
         public Result ScheduleCertifyContacts(IAccessUser currentUser)
         {
-            Result r = Result.Success;
             // The run option is set to Invalidated before scheduling. This value is used when a
             // new address task is created, and when an existing task's condition has no run
             // option.
             _cassTaskCondition.CassValidationRunOption = Enum.GetName(typeof(CassValidationRunOption), CassValidationRunOption.Invalidated);
-            r = ScheduleTask(
+            return ScheduleTask(
                 "Certify Contacts",
                 "1",
                 currentUser);
-            return r;
         }
 
         public Result ScheduleCertifyAddresses(IAccessUser currentUser)
         {
-            Result r = Result.Success;
             _cassTaskCondition.CassValidationRunOption = Enum.GetName(typeof(CassValidationRunOption), CassValidationRunOption.Invalidated);
-            r = ScheduleTask(
+            return ScheduleTask(
                 "Certify Addresses",
                 "3",
                 currentUser);
-            return r;
         }
 
         public Result ScheduleMoveUpdates(IAccessUser currentUser)
         {
-            Result r = Result.Success;
-            r = ScheduleTask(
+            return ScheduleTask(
                 "Move Updates",
                 "2",
                 currentUser);
-            return r;
         }
 
         /// <summary>
@@ -648,7 +641,6 @@ namespace Welririx.Resources
 
         private Result CreateTask(string name, string type, ITask task)
         {
-            Result r = Result.Success;
             // Only address-certification tasks are created with the condition attached. The other
             // task types get their run option later, from CertifyContacts or from the
             // existing-task branch.
@@ -660,19 +652,16 @@ namespace Welririx.Resources
             task.Moniker = _cassSetup;
             task.TaskType = type;
             task.UccappletName = _uccAppletName;
-            r = task.Add();
-            return r;
+            return task.Add();
         }
 
         private Result CreateMonthlyTimeSchedule(ITimeSchedule timeSchedule)
         {
-            Result r = Result.Success;
             timeSchedule.ScheduleType = TimeScheduleType.Monthly;
             // The start date is left at the library's null default. The monthly schedule uses that
             // default as its start.
             timeSchedule.StartingDate = NullDefault.DateTimeDefault;
-            r = timeSchedule.SaveTimeSchedule();
-            return r;
+            return timeSchedule.SaveTimeSchedule();
         }
 
         private Result CreateSchedule(ISchedule taskSchedule, ITask task, ITimeSchedule timeSchedule, IServer server)
@@ -711,10 +700,10 @@ namespace Welririx.Resources
         {
             DataRow dr = dt.NewRow();
             dr["TaskKey"] = Convert.ToInt32(taskInfo[0]);
-            dr["TaskName"] = (string)taskInfo[1];
+            dr["TaskName"] = taskInfo[1];
             dr["StartTime"] = Convert.ToDateTime(taskInfo[2]);
             dr["EndTime"] = Convert.ToDateTime(taskInfo[3]);
-            dr["Status"] = (string)taskInfo[4];
+            dr["Status"] = taskInfo[4];
             return dr;
         }
 
@@ -914,7 +903,7 @@ namespace Welririx.Resources
         private Result ExecuteBuilders(IEnumerable<ITableInfoSqlBuilder> builder)
         {
             var result = Result.Success;
-            int noOfRows=default(int);
+            int noOfRows = 0;
 
             foreach (var currentBuilder in builder)
             {

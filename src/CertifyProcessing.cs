@@ -105,15 +105,15 @@ namespace Welririx.Resources
             DataSet dsContact = new DataSet();
             DataSet dsSeasonal = new DataSet();
 
-            ServerApplication.LogEntry("CertifyProcessing:ProcessCertifyContacts()", ResultSeverity.Debug, 0, string.Format("Started selecting contact addresses"));
+            ServerApplication.LogEntry("CertifyProcessing:ProcessCertifyContacts()", ResultSeverity.Debug, 0, "Started selecting contact addresses");
             objResult += ExecuteQuery(_currentUser, sqlSelectContacts, ref dsContact);
-            ServerApplication.LogEntry("CertifyProcessing:ProcessCertifyContacts()", ResultSeverity.Debug, 0, string.Format("Finished selecting contact addresses"));
+            ServerApplication.LogEntry("CertifyProcessing:ProcessCertifyContacts()", ResultSeverity.Debug, 0, "Finished selecting contact addresses");
 
             if (objResult.IsSuccess)
             {
-                ServerApplication.LogEntry("CertifyProcessing:ProcessCertifyContacts()", ResultSeverity.Debug, 0, string.Format("Started selecting seasonal contact addresses"));
+                ServerApplication.LogEntry("CertifyProcessing:ProcessCertifyContacts()", ResultSeverity.Debug, 0, "Started selecting seasonal contact addresses");
                 objResult += ExecuteQuery(_currentUser, sqlSelectSeasonalContacts, ref dsSeasonal);
-                ServerApplication.LogEntry("CertifyProcessing:ProcessCertifyContacts()", ResultSeverity.Debug, 0, string.Format("Finished selecting seasonal contact addresses"));
+                ServerApplication.LogEntry("CertifyProcessing:ProcessCertifyContacts()", ResultSeverity.Debug, 0, "Finished selecting seasonal contact addresses");
             }
             if (objResult.IsSuccess)
             {
@@ -259,8 +259,7 @@ namespace Welririx.Resources
         /// <param name="arrBills">Takes an arraylist of bills to certify.</param>
         public Result ProcessCertifyBills(ArrayList arrBills)
         {
-            Result objResult = Result.Success;
-            return objResult;
+            return Result.Success;
         }
     }
 }

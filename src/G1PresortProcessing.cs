@@ -20,29 +20,24 @@ namespace Welririx.Resources
 
         public Result ProcessMailPresort(IAccessUser oCurrentUser)
         {
-            Result objResult = Result.Success;
-
-            return objResult;
+            return Result.Success;
         }
 
         public Result ProcessMailPresort(IAccessUser oCurrentUser, ArrayList arrBills, ref ArrayList presortList, ref ArrayList exceptionList)
         {
-            Result objResult = Result.Success;
-
-            return objResult;
+            return Result.Success;
         }
 
         public Result ProcessMailPresort(IAccessUser oCurrentUser, DataTable tableBillOutput, ref DataTable presortList)
         {
-            Result objResult = Result.Success;
-            return objResult;
+            return Result.Success;
         }
 
         public Result ProcessMailPresort(ref DataSet presortData)
         {
             Result objResult = Result.Success;
 
-            ServerApplication.LogEntry("G1PresortProcessing:ProcessMailPresort()", ResultSeverity.Debug, 0, string.Format("Started mail presort process based on provided data"));
+            ServerApplication.LogEntry("G1PresortProcessing:ProcessMailPresort()", ResultSeverity.Debug, 0, "Started mail presort process based on provided data");
 
             try
             {
@@ -57,7 +52,7 @@ namespace Welririx.Resources
             {
                 objResult = new Result(0, ResultSeverity.Fatal, e.Message);
             }
-            ServerApplication.LogEntry("G1PresortProcessing:ProcessMailPresort()", ResultSeverity.Debug, 0, string.Format("Finished mail presort process based on provided data"));
+            ServerApplication.LogEntry("G1PresortProcessing:ProcessMailPresort()", ResultSeverity.Debug, 0, "Finished mail presort process based on provided data");
 
             return objResult;
         }
